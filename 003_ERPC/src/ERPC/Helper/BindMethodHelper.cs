@@ -1,0 +1,85 @@
+using System.Reflection;
+using ERPC.Helper;
+
+namespace ERPC.ERPC.Helper
+{
+    internal class BindMethodHelper
+    {
+
+        public static void InitBindMethod<T>(string prefix, IERpcServer s, object instance)
+        {
+            var t = typeof(T);
+            var methodInfos = t.GetMethods();
+            for (int i = 0; i < methodInfos.Length; i++)
+            {
+                HandleMethodInfo(prefix, s, methodInfos[i], instance);
+            }
+
+            var evetns = t.GetEvents();
+            if (evetns.Length != 0)
+            {
+                var eventTriggerObject = new EventTriggerObject();
+                eventTriggerObject.EventExecuteAction = (eventinfo, sneder, e) =>
+                {
+                    //发送
+                    s.Request(new RpcRequest()
+                    {
+                        ResourceId = prefix + "-SDK-" + eventinfo.Name
+                    }.AddDataByText(0, JsonHelper.Serialize(e)));
+                };
+                eventTriggerObject.Register(instance);
+            }
+        }
+        private static void HandleMethodInfo(string prefix, IERpcServer s, MethodInfo methodInfo, object instance)
+        {
+            var funcResourceId = prefix + methodInfo.Name + "-" +
+                                 methodInfo.GetParameters().Length;
+            s.AddExecuteService(funcResourceId, (request) =>
+            {
+                try
+                {
+                    var ps = methodInfo.GetParameters();
+                    var args = new object[ps.Length];
+                    for (int i = 0; i < ps.Length; i++)
+                    {
+                        if (ps[i].ParameterType == typeof(byte[]))
+                        {
+                            args[i] = request.Datas[i].Bytes;
+                        }
+                        else
+                        {
+                            args[i] = StringConvertValueHelper.To(ps[i].ParameterType, request.Datas[i].GetText());
+                        }
+
+                    }
+                    var value = methodInfo.Invoke(instance, args);
+
+                    if (methodInfo.ReturnType == typeof(void))
+                    {
+                        return null;
+                    }
+
+                    var response = new RpcResponse();
+                    response.IsSuccess = true;
+                    if (methodInfo.ReturnType == typeof(byte[]))
+                    {
+                        response.AddDataByBytes(0, value as byte[]);
+                    }
+                    else
+                    {
+                        response.AddDataByText(0, JsonHelper.Serialize(value), "");
+                    }
+
+                    return response;
+                }
+                catch (System.Exception e)
+                {
+                    return new RpcResponse()
+                    {
+                        IsSuccess = false
+                    }.AddDataByText(0, e.ToString(), "");
+                }
+            });
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using Microsoft.IO;
+
+namespace ERPC
+{
+    internal class MemoryStreamManager
+    {
+        public static RecyclableMemoryStreamManager Instance { get; set; } = new RecyclableMemoryStreamManager();
+    }
+}
