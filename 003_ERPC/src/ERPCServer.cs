@@ -1,4 +1,4 @@
-using ERPCSharedProject.ERPC.Helper;
+using ERPC.ERPC.Helper;
 using Microsoft.IO;
 using System;
 using System.Collections.Concurrent;

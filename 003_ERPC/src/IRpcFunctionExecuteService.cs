@@ -1,0 +1,9 @@
+namespace ERPC
+{
+    public interface IRpcFunctionExecuteService
+    {
+        string ResourceId { get; }
+
+        RpcResponse Execute(RpcRequest request);
+    }
+}

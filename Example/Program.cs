@@ -1,0 +1,21 @@
+using System;
+using System.Linq;
+
+namespace Example
+{
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            var rest = args.Skip(1).ToArray();
+            switch (args.FirstOrDefault())
+            {
+                case "rpc":
+                    return RpcExample.Run(rest);
+                default:
+                    Console.WriteLine("usage: Example rpc [name]");
+                    return 2;
+            }
+        }
+    }
+}
