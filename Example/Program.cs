@@ -12,8 +12,10 @@ namespace Example
             {
                 case "rpc":
                     return RpcExample.Run(rest);
+                case "http":
+                    return HttpExample.Run(rest);
                 default:
-                    Console.WriteLine("usage: Example rpc [name]");
+                    Console.WriteLine("usage: Example rpc [name] | http <url> | http shorten <url> <minutes>");
                     return 2;
             }
         }

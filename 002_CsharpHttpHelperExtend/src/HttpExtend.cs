@@ -9,7 +9,7 @@ using System.Text;
 using System.Reflection;
 using System.Web.Script.Serialization;
 using System.Net;
-using ZYUtils;
+using ERPC.Helper;
 
 namespace CsharpHttpHelper.Extend
 {
@@ -55,7 +55,7 @@ namespace CsharpHttpHelper.Extend
                 return new List<string>();
             }
             Regex reg = new Regex(REGEX_GETURL, RegexOptions.IgnoreCase | RegexOptions.Multiline);
-            MatchCollection mc = reg.Matches(content.Replace("$amp;", "$"));
+            MatchCollection mc = reg.Matches(content.Replace("&amp;", "&"));
             if (mc == null || mc.Count == 0)
             {
                 return new List<string>();
