@@ -14,8 +14,10 @@ namespace Example
                     return RpcExample.Run(rest);
                 case "http":
                     return HttpExample.Run(rest);
+                case "update":
+                    return UpdateExample.Run(rest);
                 default:
-                    Console.WriteLine("usage: Example rpc [name] | http <url> | http shorten <url> <minutes>");
+                    Console.WriteLine("usage: Example rpc [name] | http <url> | http shorten <url> <minutes> | update [rootUrl rootDir] [start]");
                     return 2;
             }
         }

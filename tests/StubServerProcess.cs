@@ -14,13 +14,16 @@ namespace Tests
     {
         private readonly Process _process;
 
-        public StubServerProcess()
+        public StubServerProcess(int port = 0)
         {
-            Folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
-            var free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            var port = ((IPEndPoint)free.LocalEndpoint).Port;
-            free.Stop();
+            Folder = NewFolder();
+            if (port == 0)
+            {
+                var free = new TcpListener(IPAddress.Loopback, 0);
+                free.Start();
+                port = ((IPEndPoint)free.LocalEndpoint).Port;
+                free.Stop();
+            }
             Url = "http://localhost:" + port + "/";
             _process = Process.Start(new ProcessStartInfo("mono", $"StubServer.exe http://*:{port}/ \"{Folder}\"")
             {
@@ -35,6 +38,11 @@ namespace Tests
         public string Url { get; }
 
         public string Folder { get; }
+
+        public static string NewFolder()
+        {
+            return Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
+        }
 
         public void Write(string path, string text)
         {

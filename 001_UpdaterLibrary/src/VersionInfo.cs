@@ -1,0 +1,7 @@
+namespace UpdaterLibrarySharedProject
+{
+    public class VersionInfo
+    {
+        public string Version { get; set; }
+    }
+}
