@@ -46,7 +46,12 @@ namespace Tests
 
         public void Write(string path, string text)
         {
-            var file = Path.Combine(Folder, path);
+            WriteFile(Folder, path, text);
+        }
+
+        public static void WriteFile(string folder, string path, string text)
+        {
+            var file = Path.Combine(folder, path);
             Directory.CreateDirectory(Path.GetDirectoryName(file));
             File.WriteAllText(file, text);
         }

@@ -37,11 +37,7 @@ namespace Tests
 
         private string Md5(string text) => HttpExtend.GetMD5String(text).ToLower();
 
-        private void WriteLocal(string path, string text)
-        {
-            Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(_rootDir, path)));
-            File.WriteAllText(Path.Combine(_rootDir, path), text);
-        }
+        private void WriteLocal(string path, string text) => StubServerProcess.WriteFile(_rootDir, path, text);
 
         [Fact]
         public void ReadsReleaseAndPreviewVersions()
