@@ -25,6 +25,7 @@ namespace Tests
         public void BuildsRequestData()
         {
             Assert.Equal("a=1&b=2", new { a = "1", b = 2 }.ConvertReqParameter());
+            Assert.Equal("a=1", new { a = "1", b = (string)null }.ConvertReqParameter());
             Assert.Equal("a=1+2&c=x%2Cy%3A", HttpExtend.BuildQuery(new Dictionary<string, string> { { "a", "1 2" }, { "b", "" }, { "c", "x,y:" } }));
             Assert.Null(HttpExtend.BuildQuery(new Dictionary<string, string>()));
             Assert.Equal("a=x%2Fy&b=%C3%A9", HttpExtend.GetSendData(new Dictionary<string, string> { { "a", "x/y" }, { "b", "é" } }));
@@ -151,9 +152,9 @@ namespace Tests
             WebRequest.DefaultWebProxy = new WebProxy(_server.Url, true);
             try
             {
-                var link = HttpExtend.EncryptionURL("http://a.example/p?x=1&y=2", 5);
+                var link = HttpExtend.EncryptionURL("http://a.example/p?x=1&y=3", 5);
                 Assert.StartsWith("http://shortlink.example/s/", link);
-                Assert.Equal("http://a.example/p?x=1&y=2", HttpExtend.GetLocationUrl(link));
+                Assert.Equal("http://a.example/p?x=1&y=3", HttpExtend.GetLocationUrl(link));
             }
             finally
             {

@@ -28,12 +28,15 @@ namespace Tests
         void Record(string text);
         [ERpcAction(Timeout = 200)]
         string Slow(int ms);
+        int? Half(int? size);
+        event EventHandler Cleared;
         event EventHandler<Point> Moved;
     }
 
     public class Shapes : IShapes
     {
         public readonly List<string> Records = new List<string>();
+        public event EventHandler Cleared;
         public event EventHandler<Point> Moved;
         public int Area(Shape shape, int size) => shape == Shape.Square ? size * size : 3 * size * size;
         public Point Move(Point point, int dx)
@@ -46,6 +49,7 @@ namespace Tests
         public Shape Next(Shape shape) => shape == Shape.Circle ? Shape.Square : Shape.Circle;
         public void Record(string text) { lock (Records) Records.Add(text); }
         public string Slow(int ms) { Thread.Sleep(ms); return "done"; }
+        public int? Half(int? size) => size / 2;
     }
 
     public class RpcTests
@@ -68,12 +72,12 @@ namespace Tests
         [Fact]
         public void ServesFunctionByResourceId()
         {
-            _provider.AddExecuteService("echo", r => new RpcResponse { IsSuccess = true }
-                .AddDataByText(1, r.Datas[0].GetText() + "!", "f").AddDataByBytes(2, new byte[] { 7 }));
-            var response = Call("echo", "hi");
+            _provider.AddExecuteService("回声", r => new RpcResponse { IsSuccess = true }
+                .AddDataByText(1, r.Datas[0].GetText() + "!", "标记").AddDataByBytes(2, new byte[] { 7 }));
+            var response = Call("回声", "hi");
             Assert.True(response.IsSuccess);
             Assert.Equal("hi!", response.Results[0].GetText());
-            Assert.Equal("f", response.Results[0].Fag);
+            Assert.Equal("标记", response.Results[0].Fag);
             Assert.Equal(new byte[] { 7 }, response.Results[1].Bytes);
         }
 
@@ -120,6 +124,8 @@ namespace Tests
             Assert.Equal(9, api.Area(Shape.Square, 3));
             Assert.Equal(Shape.Square, api.Next(Shape.Circle));
             Assert.Equal(new byte[] { 3, 2, 1 }, api.Reverse(new byte[] { 1, 2, 3 }));
+            Assert.Equal(4, api.Half(8));
+            Assert.Null(api.Half(null));
             Assert.Equal(12, _user.UseApi<IShapes>("other").Area(Shape.Circle, 2));
 
             var moved = new List<Point>();
@@ -185,6 +191,8 @@ namespace Tests
             Assert.Equal(Shape.Square, StringConvertValueHelper.To(typeof(Shape), "square"));
             Assert.Equal("Square", StringConvertValueHelper.To(Shape.Square));
             Assert.Equal("s", StringConvertValueHelper.To(typeof(string), "s"));
+            var id = Guid.NewGuid();
+            Assert.Equal(id, StringConvertValueHelper.To(typeof(Guid), StringConvertValueHelper.To(id)));
             Assert.Null(StringConvertValueHelper.To(typeof(Point), null));
             var json = StringConvertValueHelper.To(new Point { X = 2 });
             Assert.Equal(2, ((Point)StringConvertValueHelper.To(typeof(Point), json)).X);
@@ -230,7 +238,7 @@ namespace Tests
 
             var names = new List<string>();
             trigger.Bind(shapes, info => names.Add(info.Name));
-            Assert.Equal(new[] { "Moved" }, names);
+            Assert.Equal(new[] { "Cleared", "Moved" }, names);
             var direct = new List<int>();
             shapes.Moved += (s, e) => direct.Add(e.X);
             trigger.DynamicInvoke(shapes, typeof(Shapes).GetEvent("Moved"), shapes, new Point { X = 9 });

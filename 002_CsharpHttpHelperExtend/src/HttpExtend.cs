@@ -74,7 +74,7 @@ namespace CsharpHttpHelper.Extend
             PropertyInfo[] infos = obj.GetType().GetProperties();
             foreach (PropertyInfo info in infos)
             {
-                var tmp = info.GetValue(obj, null).ToString();
+                var tmp = info.GetValue(obj, null)?.ToString();
                 dic[info.Name] = tmp;
             }
 
@@ -182,7 +182,7 @@ namespace CsharpHttpHelper.Extend
             stream = md5.ComputeHash(Encoding.UTF8.GetBytes(str));
             for (int i = 0; i < stream.Length; i++)
             {
-                md5Str += stream[i].ToString("X");
+                md5Str += stream[i].ToString("X2");
             }
             return md5Str;
         }
@@ -256,7 +256,7 @@ namespace CsharpHttpHelper.Extend
             var obj = Activator.CreateInstance(sc);
             sc.InvokeMember("Language", BindingFlags.SetProperty, null, obj, new Object[] { "JavaScript" });
             sc.InvokeMember("AddCode", BindingFlags.InvokeMethod, null, obj, new Object[] { js });
-            return sc.InvokeMember("Eval", BindingFlags.InvokeMethod, null, obj, new Object[] { method }).ToString();
+            return sc.InvokeMember("Eval", BindingFlags.InvokeMethod, null, obj, new Object[] { method })?.ToString();
         }
 
         public static string Unicode2String(string source)
@@ -401,7 +401,7 @@ namespace CsharpHttpHelper.Extend
             var tmpCookie = cookies.Split(';');
             foreach (var item in tmpCookie)
             {
-                var itemSplit = item.Split('=');
+                var itemSplit = item.Split(new[] { '=' }, 2);
                 if (itemSplit.Length == 2)
                 {
                     if (itemSplit[0].Trim() == cookieName)
@@ -522,7 +522,7 @@ namespace CsharpHttpHelper.Extend
             string str = "";
             for (int i = 0; i < bytes.Length; i++)
             {
-                str += string.Format("{0:X}", bytes[i]);
+                str += string.Format("{0:X2}", bytes[i]);
                 if (fenge && (i != bytes.Length - 1))
                 {
                     str += string.Format("{0}", ",");

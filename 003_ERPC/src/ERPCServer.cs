@@ -99,15 +99,14 @@ namespace ERPC
                 //返回消息
                 if (command == 2)
                 {
-                    if (_requestWaits.ContainsKey(response.RequestId))
+                    if (_requestWaits.TryGetValue(response.RequestId, out var rai))
                     {
-                        var rai = _requestWaits[response.RequestId];
                         rai.Result = response;
                         rai.IsWait = false;
 
-                        if (_eventWaitHandles.ContainsKey(response.RequestId))
+                        if (_eventWaitHandles.TryGetValue(response.RequestId, out var waitHandle))
                         {
-                            _eventWaitHandles[response.RequestId]?.Set();
+                            waitHandle?.Set();
                         }
                     }
 
@@ -117,16 +116,15 @@ namespace ERPC
                 //错误消息
                 if (command == 3)
                 {
-                    if (_requestWaits.ContainsKey(response.RequestId))
+                    if (_requestWaits.TryGetValue(response.RequestId, out var rai))
                     {
-                        var rai = _requestWaits[response.RequestId];
 
                         rai.IsWait = false;
                         rai.Error = response.Results.FirstOrDefault()?.GetText();
 
-                        if (_eventWaitHandles.ContainsKey(response.RequestId))
+                        if (_eventWaitHandles.TryGetValue(response.RequestId, out var waitHandle))
                         {
-                            _eventWaitHandles[response.RequestId]?.Set();
+                            waitHandle?.Set();
                         }
                     }
                 }
@@ -200,11 +198,11 @@ namespace ERPC
                 }
 
                 //id
-                packStream.Write((ushort)rpcResponse.RequestId.Length);
+                packStream.Write((ushort)Encoding.UTF8.GetByteCount(rpcResponse.RequestId));
                 packStream.WriteUTF8String(rpcResponse.RequestId);
 
                 //资源id
-                packStream.Write((ushort)rpcResponse.ResourceId.Length);
+                packStream.Write((ushort)Encoding.UTF8.GetByteCount(rpcResponse.ResourceId));
                 packStream.WriteUTF8String(rpcResponse.ResourceId);
 
                 //是否返回结果
@@ -222,7 +220,7 @@ namespace ERPC
                         {
                             data.Fag = "";
                         }
-                        packStream.Write((uint)data.Fag.Length);
+                        packStream.Write((uint)Encoding.UTF8.GetByteCount(data.Fag));
                         if (data.Fag.Length > 0)
                         {
                             packStream.WriteUTF8String(data.Fag);
@@ -391,6 +389,7 @@ namespace ERPC
                         waitHandle.WaitOne(_config.Timeout > 0 ? _config.Timeout : request.Timeout);
                     }
 
+                    _eventWaitHandles.TryRemove(request.RequestId, out _);
                     objectPoolEventWaitHandles.Free(waitHandle);
                     _requestWaits.TryRemove(request.RequestId, out _);
 
@@ -399,7 +398,6 @@ namespace ERPC
                     requestWaitData.EndDateTime = DateTime.Now;
                     request.EndDateTime = requestWaitData.EndDateTime;
 
-                    _eventWaitHandles.TryRemove(request.RequestId, out _);
                     if (requestWaitData.IsWait)
                     {
                         rpcResponse = new RpcResponse
@@ -447,12 +445,12 @@ namespace ERPC
                 //type
                 packStream.Write(new byte[] { 1 });
                 //requestId
-                packStream.Write((ushort)request.RequestId.Length);
+                packStream.Write((ushort)Encoding.UTF8.GetByteCount(request.RequestId));
                 packStream.WriteUTF8String(request.RequestId);
 
 
                 //resourceId
-                packStream.Write((ushort)request.ResourceId.Length);
+                packStream.Write((ushort)Encoding.UTF8.GetByteCount(request.ResourceId));
 
                 packStream.WriteUTF8String(request.ResourceId);
 
@@ -469,7 +467,7 @@ namespace ERPC
                         {
                             data.Fag = "";
                         }
-                        packStream.Write((uint)data.Fag.Length);
+                        packStream.Write((uint)Encoding.UTF8.GetByteCount(data.Fag));
                         if (data.Fag.Length > 0)
                         {
                             packStream.WriteUTF8String(data.Fag);

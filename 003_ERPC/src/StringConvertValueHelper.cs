@@ -15,6 +15,13 @@ namespace ERPC
                 if (type.IsEnum)
                     return Enum.Parse(type, value, true);
 
+                var underlyingType = Nullable.GetUnderlyingType(type);
+                if (underlyingType != null)
+                    return string.IsNullOrEmpty(value) ? null : To(underlyingType, value);
+
+                if (type == typeof(Guid))
+                    return Guid.Parse(value);
+
                 return Convert.ChangeType(value, type);
             }
             if (value == null) return null;

@@ -89,11 +89,11 @@ namespace StubServer
             response.OutputStream.Write(bytes, 0, bytes.Length);
         }
 
-        // The sign as the short-link service's caller makes it: the MD5's bytes in hex without padding, lower case.
+        // The sign as the short-link service's caller makes it: the MD5's bytes in two-digit hex, lower case.
         private static string Sign(string text)
         {
             var hash = MD5.Create().ComputeHash(Encoding.UTF8.GetBytes(text));
-            return string.Concat(hash.Select(b => b.ToString("x")));
+            return string.Concat(hash.Select(b => b.ToString("x2")));
         }
     }
 }

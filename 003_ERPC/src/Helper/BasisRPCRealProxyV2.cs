@@ -44,7 +44,7 @@ namespace ERPC.Helper
                 _eventFieldDic[eventInfo.Name] = eventInfo;
                 var etype = eventInfo.EventHandlerType.GetGenericArguments().FirstOrDefault();
                 if (etype == null)
-                    return;
+                    continue;
 
                 server.AddExecuteService(servicePrefix + "-SDK-" + eventInfo.Name, (request) =>
                 {

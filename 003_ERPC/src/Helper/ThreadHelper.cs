@@ -59,9 +59,9 @@ namespace ERPC.Helper
                     {
                         action.Invoke();
                     }
-                    catch
+                    catch (Exception e)
                     {
-
+                        Console.WriteLine("错误提示" + e);
                     }
                 }
             }, null, threadCount);
