@@ -73,10 +73,10 @@ namespace ERPC
 
                 foreach (var item in _requestWaits)
                 {
-                    var z = _requestWaits[item.Value.RequestId];
-                    z.Result = null;
-                    z.IsWait = false;
-                    z.Error = "服务关闭";
+                    var waitData = _requestWaits[item.Value.RequestId];
+                    waitData.Result = null;
+                    waitData.IsWait = false;
+                    waitData.Error = "服务关闭";
                     if (_eventWaitHandles.ContainsKey(item.Value.RequestId))
                     {
                         _eventWaitHandles[item.Value.RequestId]?.Set();
@@ -319,20 +319,20 @@ namespace ERPC
                             break;
                         }
 
-                        RpcResponseResult rpcRequestData = new RpcResponseResult();
-                        rpcRequestData.CommandId = buffer.ReadUInt16();
-                        rpcRequestData.Type = buffer.ReadUInt16();
+                        RpcResponseResult rpcResponseResult = new RpcResponseResult();
+                        rpcResponseResult.CommandId = buffer.ReadUInt16();
+                        rpcResponseResult.Type = buffer.ReadUInt16();
 
                         var fagLen = buffer.ReadUInt32();
                         if (fagLen > 0)
                         {
-                            rpcRequestData.Fag = Encoding.UTF8.GetString(buffer.ReadBytes(fagLen));
+                            rpcResponseResult.Fag = Encoding.UTF8.GetString(buffer.ReadBytes(fagLen));
                         }
 
                         var dataLen = buffer.ReadUInt32();
-                        rpcRequestData.Bytes = buffer.ReadBytes(dataLen);
+                        rpcResponseResult.Bytes = buffer.ReadBytes(dataLen);
 
-                        rpcResponse.Results.Add(rpcRequestData);
+                        rpcResponse.Results.Add(rpcResponseResult);
                     }
 
                     HandleResponseMessage(command, rpcResponse);

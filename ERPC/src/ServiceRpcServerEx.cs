@@ -24,7 +24,7 @@ namespace ERPC
             return functionExecuteService;
         }
 
-        public static T Request<T>(this  IERpcServer rpcServer, string resourceId, object datas)
+        public static T Request<T>(this IERpcServer rpcServer, string resourceId, object datas)
         {
             var rpcRequest = new RpcRequest()
             {
@@ -61,8 +61,7 @@ namespace ERPC
         }
         public static void AddProvideApi<T>(this IERpcServer rpcServer, object obj)
         {
-            var t = typeof(T);
-            BindMethodHelper.InitBindMethod<T>(t.Name, rpcServer, obj);
+            BindMethodHelper.InitBindMethod<T>(typeof(T).Name, rpcServer, obj);
         }
 
         public static T UseApi<T>(this IERpcServer rpcServer, string prefixId = null) where T : class

@@ -1,4 +1,3 @@
-using ERPC.Helper;
 using ERPC.ERPC.Helper;
 using System;
 using System.Collections.Generic;
@@ -42,16 +41,16 @@ namespace ERPC.Helper
             foreach (var eventInfo in events)
             {
                 _eventFieldDic[eventInfo.Name] = eventInfo;
-                var etype = eventInfo.EventHandlerType.GetGenericArguments().FirstOrDefault();
-                if (etype == null)
+                var eventArgsType = eventInfo.EventHandlerType.GetGenericArguments().FirstOrDefault();
+                if (eventArgsType == null)
                     continue;
 
                 server.AddExecuteService(servicePrefix + "-SDK-" + eventInfo.Name, (request) =>
                 {
 
                     var json = request.Datas[0].GetText();
-                    var v1 = JsonHelper.Deserialize(etype, json);
-                    DynamicInvoke(this, eventInfo, this, v1);
+                    var eventArgs = JsonHelper.Deserialize(eventArgsType, json);
+                    DynamicInvoke(this, eventInfo, this, eventArgs);
                     return null;
                 });
             }
@@ -92,8 +91,6 @@ namespace ERPC.Helper
                 }
             }
 
-            var newArgs = args;
-
             switch (targetMethod.Name)
             {
                 case "GetType":
@@ -102,18 +99,12 @@ namespace ERPC.Helper
                     return GetHashCode();
             }
 
-            var result = InvokeExecuteV2(targetMethod, newArgs);
-            if (result != null)
-            {
-                return result;
-            }
-
-            return null;
+            return InvokeExecuteV2(targetMethod, args);
         }
 
-        protected void DynamicInvoke(object target, EventInfo eventinfo, object sender, object obj)
+        protected void DynamicInvoke(object target, EventInfo eventInfo, object sender, object obj)
         {
-            var name = eventinfo.Name;
+            var name = eventInfo.Name;
             if (!eventObjectDic.ContainsKey(name))
             {
                 return;
@@ -131,11 +122,6 @@ namespace ERPC.Helper
 
         private object InvokeExecuteV2(MethodInfo targetMethod, object[] args)
         {
-
-
-            var newArgs = args;
-
-
             var resourceId = ServicePrefix + targetMethod.Name + "-" +
                             targetMethod.GetParameters().Length;
 
@@ -146,12 +132,12 @@ namespace ERPC.Helper
                 Version = 1
             };
 
-            for (int i = 0; i < newArgs.Length; i++)
+            for (int i = 0; i < args.Length; i++)
             {
-                var item = newArgs[i];
-                if (item is byte[])
+                var item = args[i];
+                if (item is byte[] bytes)
                 {
-                    request.AddDataByFile(0, (byte[])item);
+                    request.AddDataByFile(0, bytes);
                 }
                 else
                 {
@@ -160,11 +146,11 @@ namespace ERPC.Helper
             }
 
 
-               var timeoutAttribute = targetMethod.GetCustomAttribute<ERpcActionAttribute>();
-               if (timeoutAttribute != null)
-               {
+            var timeoutAttribute = targetMethod.GetCustomAttribute<ERpcActionAttribute>();
+            if (timeoutAttribute != null)
+            {
                 request.Timeout = timeoutAttribute.Timeout;
-               }
+            }
 
             var result = ERpcService.Request(request);
             if (!request.IsReturnResult)
@@ -178,12 +164,12 @@ namespace ERPC.Helper
             }
             if (!result.IsSuccess)
             {
-                throw new Exception("调用：" + resourceId + " 失败，" + result?.Message);
+                throw new Exception("调用：" + resourceId + " 失败，" + result.Message);
             }
 
             if (result.Results == null || result.Results.Count <= 0)
             {
-                throw new Exception("调用：" + resourceId + " 失败，" + result?.Message + " 没有任何返回值，但是必须要有返回值");
+                throw new Exception("调用：" + resourceId + " 失败，" + result.Message + " 没有任何返回值，但是必须要有返回值");
             }
 
             if (targetMethod.ReturnType == typeof(byte[]))

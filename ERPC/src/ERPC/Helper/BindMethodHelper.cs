@@ -6,49 +6,49 @@ namespace ERPC.ERPC.Helper
     internal class BindMethodHelper
     {
 
-        public static void InitBindMethod<T>(string prefix, IERpcServer s, object instance)
+        public static void InitBindMethod<T>(string prefix, IERpcServer rpcServer, object instance)
         {
             var t = typeof(T);
             var methodInfos = t.GetMethods();
             for (int i = 0; i < methodInfos.Length; i++)
             {
-                HandleMethodInfo(prefix, s, methodInfos[i], instance);
+                HandleMethodInfo(prefix, rpcServer, methodInfos[i], instance);
             }
 
-            var evetns = t.GetEvents();
-            if (evetns.Length != 0)
+            var events = t.GetEvents();
+            if (events.Length != 0)
             {
                 var eventTriggerObject = new EventTriggerObject();
-                eventTriggerObject.EventExecuteAction = (eventinfo, sneder, e) =>
+                eventTriggerObject.EventExecuteAction = (eventInfo, sender, e) =>
                 {
                     //发送
-                    s.Request(new RpcRequest()
+                    rpcServer.Request(new RpcRequest()
                     {
-                        ResourceId = prefix + "-SDK-" + eventinfo.Name
+                        ResourceId = prefix + "-SDK-" + eventInfo.Name
                     }.AddDataByText(0, JsonHelper.Serialize(e)));
                 };
                 eventTriggerObject.Register(instance);
             }
         }
-        private static void HandleMethodInfo(string prefix, IERpcServer s, MethodInfo methodInfo, object instance)
+        private static void HandleMethodInfo(string prefix, IERpcServer rpcServer, MethodInfo methodInfo, object instance)
         {
             var funcResourceId = prefix + methodInfo.Name + "-" +
                                  methodInfo.GetParameters().Length;
-            s.AddExecuteService(funcResourceId, (request) =>
+            rpcServer.AddExecuteService(funcResourceId, (request) =>
             {
                 try
                 {
-                    var ps = methodInfo.GetParameters();
-                    var args = new object[ps.Length];
-                    for (int i = 0; i < ps.Length; i++)
+                    var parameters = methodInfo.GetParameters();
+                    var args = new object[parameters.Length];
+                    for (int i = 0; i < parameters.Length; i++)
                     {
-                        if (ps[i].ParameterType == typeof(byte[]))
+                        if (parameters[i].ParameterType == typeof(byte[]))
                         {
                             args[i] = request.Datas[i].Bytes;
                         }
                         else
                         {
-                            args[i] = StringConvertValueHelper.To(ps[i].ParameterType, request.Datas[i].GetText());
+                            args[i] = StringConvertValueHelper.To(parameters[i].ParameterType, request.Datas[i].GetText());
                         }
 
                     }

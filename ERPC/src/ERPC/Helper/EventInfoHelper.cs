@@ -38,8 +38,8 @@ namespace ERPC.ERPC.Helper
                 var eventExecuteEventObject = new EventExecuteEventObject();
                 eventExecuteEventObject.EventInfo = eventInfo;
                 eventExecuteEventObject.EventTrigger = this;
-                var d = Delegate.CreateDelegate(eventInfo.EventHandlerType, eventExecuteEventObject, eventExecuteEventObject.GetType().GetMethod("EventExecuteEvent"));
-                eventInfo.AddEventHandler(target, d);
+                var handler = Delegate.CreateDelegate(eventInfo.EventHandlerType, eventExecuteEventObject, eventExecuteEventObject.GetType().GetMethod("EventExecuteEvent"));
+                eventInfo.AddEventHandler(target, handler);
             }
         }
 
