@@ -74,8 +74,7 @@ namespace CsharpHttpHelper.Extend
             PropertyInfo[] infos = obj.GetType().GetProperties();
             foreach (PropertyInfo info in infos)
             {
-                var tmp = info.GetValue(obj, null)?.ToString();
-                dic[info.Name] = tmp;
+                dic[info.Name] = info.GetValue(obj, null)?.ToString();
             }
 
             return BuildQuery(dic);
@@ -128,8 +127,8 @@ namespace CsharpHttpHelper.Extend
         //替换html标签
         public static string ReplaceHtmlTag(string html, int length = 0)
         {
-            string strText = System.Text.RegularExpressions.Regex.Replace(html, "<[^>]+>", "");
-            strText = System.Text.RegularExpressions.Regex.Replace(strText, "&[^;]+;", "");
+            string strText = Regex.Replace(html, "<[^>]+>", "");
+            strText = Regex.Replace(strText, "&[^;]+;", "");
 
             if (length > 0 && strText.Length > length)
             {
@@ -143,10 +142,9 @@ namespace CsharpHttpHelper.Extend
         {
             if (base64 != "")
             {
-                char[] array = base64.ToCharArray();
-                byte[] array2 = Convert.FromBase64CharArray(array, 0, array.Length);
-                string @string = Encoding.Default.GetString(array2);
-                return @string;
+                char[] chars = base64.ToCharArray();
+                byte[] bytes = Convert.FromBase64CharArray(chars, 0, chars.Length);
+                return Encoding.Default.GetString(bytes);
             }
             return "";
         }
@@ -156,8 +154,7 @@ namespace CsharpHttpHelper.Extend
             if (!string.IsNullOrEmpty(str))
             {
                 byte[] bytes = Encoding.Default.GetBytes(str);
-                string text = Convert.ToBase64String(bytes);
-                return text;
+                return Convert.ToBase64String(bytes);
             }
             return "";
         }
@@ -177,12 +174,10 @@ namespace CsharpHttpHelper.Extend
         {
             String md5Str = String.Empty;
             MD5 md5 = System.Security.Cryptography.MD5.Create();
-            byte[] stream = null;
-
-            stream = md5.ComputeHash(Encoding.UTF8.GetBytes(str));
-            for (int i = 0; i < stream.Length; i++)
+            byte[] hashBytes = md5.ComputeHash(Encoding.UTF8.GetBytes(str));
+            for (int i = 0; i < hashBytes.Length; i++)
             {
-                md5Str += stream[i].ToString("X2");
+                md5Str += hashBytes[i].ToString("X2");
             }
             return md5Str;
         }
@@ -276,13 +271,13 @@ namespace CsharpHttpHelper.Extend
             {
                 return string.Empty;
             }
-            StringBuilder list = new StringBuilder();
+            StringBuilder builder = new StringBuilder();
             foreach (var obj in objs)
             {
-                list.Append(obj.Key + "=" + UrlEncode(obj.Value));
-                list.Append("&");
+                builder.Append(obj.Key + "=" + UrlEncode(obj.Value));
+                builder.Append("&");
             }
-            var str = list.ToString();
+            var str = builder.ToString();
 
             return str.Substring(0, str.Length - 1);
         }
@@ -312,10 +307,10 @@ namespace CsharpHttpHelper.Extend
             }
             for (int i = 0; i < oldCookies.Length; i++)
             {
-                var cookies = oldCookies[i].Split('=').Select(f => f.Trim()).ToList();
-                if (cookies.Count == 2)
+                var nameValue = oldCookies[i].Split('=').Select(f => f.Trim()).ToList();
+                if (nameValue.Count == 2)
                 {
-                    objs[cookies[0]] = cookies[1];
+                    objs[nameValue[0]] = nameValue[1];
                 }
             }
             List<string> list = new List<string>();
@@ -358,11 +353,11 @@ namespace CsharpHttpHelper.Extend
                 {
                     if (!string.IsNullOrWhiteSpace(cookie))
                     {
-                        var tmp = cookie.Split('=');
-                        if (tmp.Length >= 2)
+                        var nameValue = cookie.Split('=');
+                        if (nameValue.Length >= 2)
                         {
-                            var map = result.Where(f => f.Trim().StartsWith(tmp[0] + "=")).ToList();
-                            foreach (var item in map)
+                            var sameNameCookies = result.Where(f => f.Trim().StartsWith(nameValue[0] + "=")).ToList();
+                            foreach (var item in sameNameCookies)
                             {
                                 if (!string.IsNullOrWhiteSpace(item))
                                 {
@@ -398,8 +393,8 @@ namespace CsharpHttpHelper.Extend
                 return string.Empty;
             }
 
-            var tmpCookie = cookies.Split(';');
-            foreach (var item in tmpCookie)
+            var cookieItems = cookies.Split(';');
+            foreach (var item in cookieItems)
             {
                 var itemSplit = item.Split(new[] { '=' }, 2);
                 if (itemSplit.Length == 2)
@@ -486,8 +481,7 @@ namespace CsharpHttpHelper.Extend
             DateTime dt = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));
             long lTime = long.Parse(timeStamp) * (timeStamp.Length == 13 ? 10000 : 10000000);
             TimeSpan toNow = new TimeSpan(lTime);
-            DateTime dt2 = dt.Add(toNow);
-            return dt2;
+            return dt.Add(toNow);
         }
 
         public static long GetTimeStamp(DateTime time, bool Milliseconds)
@@ -525,7 +519,7 @@ namespace CsharpHttpHelper.Extend
                 str += string.Format("{0:X2}", bytes[i]);
                 if (fenge && (i != bytes.Length - 1))
                 {
-                    str += string.Format("{0}", ",");
+                    str += ",";
                 }
             }
             return str.ToLower();
@@ -535,14 +529,13 @@ namespace CsharpHttpHelper.Extend
         {
             StringBuilder result = new StringBuilder();
 
-            string source = text;
-            for (int i = 0; i < source.Length; i++)
+            for (int i = 0; i < text.Length; i++)
             {
-                char temp = source[i];
-                if (HttpUtility.UrlEncode(temp.ToString()).Length > 1)
-                    result.Append(HttpUtility.UrlEncode(temp.ToString()).ToUpper());
+                char character = text[i];
+                if (HttpUtility.UrlEncode(character.ToString()).Length > 1)
+                    result.Append(HttpUtility.UrlEncode(character.ToString()).ToUpper());
                 else
-                    result.Append(temp);
+                    result.Append(character);
             }
 
             return result.ToString();
@@ -564,12 +557,12 @@ namespace CsharpHttpHelper.Extend
                     Key = Encoding.UTF8.GetBytes(key),
                     IV = Encoding.UTF8.GetBytes(iv)
                 })
-                using (ICryptoTransform cryptoTransfrom = cryptoProvider.CreateDecryptor())
+                using (ICryptoTransform cryptoTransform = cryptoProvider.CreateDecryptor())
                 {
                     var buffer = Convert.FromBase64String(encryptedValue);
                     using (MemoryStream ms = new MemoryStream())
                     {
-                        using (CryptoStream cs = new CryptoStream(ms, cryptoTransfrom, CryptoStreamMode.Write))
+                        using (CryptoStream cs = new CryptoStream(ms, cryptoTransform, CryptoStreamMode.Write))
                         {
                             cs.Write(buffer, 0, buffer.Length);
                             cs.FlushFinalBlock();
@@ -596,12 +589,12 @@ namespace CsharpHttpHelper.Extend
                 Key = Encoding.UTF8.GetBytes(key),
                 IV = Encoding.UTF8.GetBytes(iv)
             })
-            using (ICryptoTransform cryptoTransfrom = cryptoProvider.CreateEncryptor())
+            using (ICryptoTransform cryptoTransform = cryptoProvider.CreateEncryptor())
             {
                 var buffer = Encoding.UTF8.GetBytes(originalValue);
                 using (MemoryStream ms = new MemoryStream())
                 {
-                    using (CryptoStream cs = new CryptoStream(ms, cryptoTransfrom, CryptoStreamMode.Write))
+                    using (CryptoStream cs = new CryptoStream(ms, cryptoTransform, CryptoStreamMode.Write))
                     {
                         cs.Write(buffer, 0, buffer.Length);
                         cs.FlushFinalBlock();  //注意：这句话很重要，没有的话会报：System.Security.Cryptography.CryptographicException:“填充无效，不能被移除。”
@@ -657,10 +650,9 @@ namespace CsharpHttpHelper.Extend
             {
                 if (base64 != "")
                 {
-                    char[] array = base64.ToCharArray();
-                    byte[] array2 = Convert.FromBase64CharArray(array, 0, array.Length);
-                    string @string = Encoding.Default.GetString(array2);
-                    return @string;
+                    char[] chars = base64.ToCharArray();
+                    byte[] bytes = Convert.FromBase64CharArray(chars, 0, chars.Length);
+                    return Encoding.Default.GetString(bytes);
                 }
                 return "";
             }
@@ -670,8 +662,7 @@ namespace CsharpHttpHelper.Extend
                 if (!string.IsNullOrEmpty(str))
                 {
                     byte[] bytes = Encoding.Default.GetBytes(str);
-                    string text = Convert.ToBase64String(bytes);
-                    return text;
+                    return Convert.ToBase64String(bytes);
                 }
                 return "";
             }
@@ -735,8 +726,7 @@ namespace CsharpHttpHelper.Extend
                     Allowautoredirect = allowautoredirect//重定向     可选项默认为true  
                 };
                 HttpResult result = http.GetHtml(item);
-                var redictUrl = result.Header["Location"];
-                return redictUrl;
+                return result.Header["Location"];
             }
             catch
             {
