@@ -54,15 +54,15 @@ namespace UpdaterLibrary
         } 
         public void StartUpdate(string filename = "Updater.exe")
         {
-            var uppath = filename;
+            var updaterPath = filename;
 
-            if (!File.Exists(uppath))
+            if (!File.Exists(updaterPath))
             {
-                uppath = Path.Combine(RobotDir, filename);
+                updaterPath = Path.Combine(RobotDir, filename);
             }
-            if (!File.Exists(uppath))
+            if (!File.Exists(updaterPath))
             {
-                uppath = Path.Combine(Directory.GetCurrentDirectory(), filename);
+                updaterPath = Path.Combine(Directory.GetCurrentDirectory(), filename);
             }
             Process[] processes = Process.GetProcesses();
             List<string> listKill = new List<string>();
@@ -75,7 +75,7 @@ namespace UpdaterLibrary
             {
                 if (Directory.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, item)))
                 {
-                    var files= Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, item), "*.pid", SearchOption.TopDirectoryOnly);
+                    var files = Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, item), "*.pid", SearchOption.TopDirectoryOnly);
                     if (files != null)
                     {
                         listKill.AddRange(files);
@@ -106,15 +106,15 @@ namespace UpdaterLibrary
             }
 
 
-            Process prc = new Process();
-            prc.StartInfo = new ProcessStartInfo()
+            Process updaterProcess = new Process();
+            updaterProcess.StartInfo = new ProcessStartInfo()
             {
-                FileName = uppath,
+                FileName = updaterPath,
                 Arguments = "auto",
                 UseShellExecute = true,
                 Verb = "RunAs"
             };
-            prc.Start();
+            updaterProcess.Start();
             Environment.Exit(0);
         }
         public bool InitUpdate(string filename = "Updater.exe")
