@@ -103,7 +103,7 @@ namespace Tests
             Assert.Empty(Directory.GetFiles(_rootDir, "*.pid", SearchOption.AllDirectories));
 
             var log = Path.Combine(_rootDir, "updater.log");
-            for (int i = 0; i < 100 && !File.Exists(log); i++) System.Threading.Thread.Sleep(100);
+            for (int i = 0; i < 100 && !(File.Exists(log) && File.ReadAllText(log).Length > 0); i++) System.Threading.Thread.Sleep(100);
             Assert.Equal("auto", File.ReadAllText(log).Trim());
         }
 
